@@ -15,9 +15,10 @@ public sealed class XmlDocumentFormTests
         if (xml is not null)
             File.WriteAllText(path, xml);
         var form = new XmlDocumentForm(path, (exception, context) => _reports.Add($"{context}: {exception.GetType().Name}"));
+        var reported = _reports.Count;
         form.Show();
         var deadline = DateTime.Now.AddSeconds(5);
-        while (_reports.Count == 0 && Grids(form).Count == 0 && DateTime.Now < deadline)
+        while (_reports.Count == reported && Grids(form).Count == 0 && DateTime.Now < deadline)
             Application.DoEvents();
         File.Delete(path);
         return form;
